@@ -217,7 +217,10 @@ public class CReg
             rc = CReg.RegQueryValueEx(UtilRegistry.hkeyCurrent, strValueName, 0,
                                      ref regtype, strbData, ref cbData);
             if (rc != 0)
+            {
+                CReg.RegCloseKey(UtilRegistry.hkeyCurrent);
                 return false;
+            }
 
             rc = CReg.RegCloseKey(UtilRegistry.hkeyCurrent);
 			if (rc != 0)
@@ -248,7 +251,10 @@ public class CReg
             rc = CReg.RegQueryValueEx(UtilRegistry.hkeyCurrent, strValueName, 0,
                                      ref regtype, ref intValue, ref cbData);
             if (rc != 0)
+            {
+                CReg.RegCloseKey(UtilRegistry.hkeyCurrent);
                 return false;
+            }
 
             rc = CReg.RegCloseKey(UtilRegistry.hkeyCurrent);
             if (rc != 0)
@@ -281,7 +287,10 @@ public class CReg
             rc = CReg.RegSetValueEx(UtilRegistry.hkeyCurrent, strValueName, 0,
                                           REGTYPE.REG_SZ, strValue, (strValue.Length + 1) * 2);
             if (rc != 0)
+            {
+                CReg.RegCloseKey(UtilRegistry.hkeyCurrent);
                 return false;
+            }
 
             rc = CReg.RegCloseKey(UtilRegistry.hkeyCurrent);
             if (rc != 0)
@@ -305,7 +314,10 @@ public class CReg
             rc = CReg.RegSetValueEx(UtilRegistry.hkeyCurrent, strValueName, 0,
                                           REGTYPE.REG_DWORD, ref intValue, Marshal.SizeOf(intValue));
             if (rc != 0)
+            {
+                CReg.RegCloseKey(UtilRegistry.hkeyCurrent);
                 return false;
+            }
 
             rc = CReg.RegCloseKey(UtilRegistry.hkeyCurrent);
             if (rc != 0)

@@ -117,7 +117,12 @@ namespace SendToCOM
 			string ComPort;
 			// The typed text is stored as is, so a port outside the four listed ones is saved too.
 			ComPort= cmbPort.Text;
-			CReg.UtilRegistry.SetValue(@"HARDWARE\Devicemap\TOUCH\SER","ComPort",ComPort);
+			if(!CReg.UtilRegistry.SetValue(@"HARDWARE\Devicemap\TOUCH\SER","ComPort",ComPort))
+			{
+				// Nothing was stored, so there is nothing to take effect.
+				MessageBox.Show("COM Port not changed!","Warning !");
+				return;
+			}
 
 			DialogResult result3 = MessageBox.Show("COM Port Changed!\n\r Press 'YES' to take effect","Warning !",MessageBoxButtons.YesNo ,MessageBoxIcon.Asterisk,MessageBoxDefaultButton.Button1);
 			if(result3==DialogResult.Yes)

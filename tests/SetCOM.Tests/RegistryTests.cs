@@ -1,9 +1,20 @@
+using System.Reflection;
 using Xunit;
 
 namespace SetCOM.Tests
 {
     public class RegistryTests : RegistryFile
     {
+        /// <summary>
+        /// Closes once more the key that CReg last opened: 0 only when CReg left it open.
+        /// </summary>
+        private static int CloseLastKeyAgain()
+        {
+            const BindingFlags hidden = BindingFlags.NonPublic | BindingFlags.Static;
+            object key = typeof(CReg.UtilRegistry).GetField("hkeyCurrent", hidden).GetValue(null);
+            return (int)typeof(CReg).GetMethod("RegCloseKey", hidden).Invoke(null, new[] { key });
+        }
+
         [Fact]
         public void StringSetIsReadBack()
         {
@@ -27,12 +38,14 @@ namespace SetCOM.Tests
         }
 
         [Fact]
-        public void ValueNeverSetReadsFalseAndKeepsCallersValue()
+        public void ValueNeverSetReadsFalseKeepsCallersValueAndClosesTheKey()
         {
             string port = "kept";
             int number = 7;
             Assert.False(CReg.UtilRegistry.GetValue(Key, "ComPort", ref port));
+            Assert.NotEqual(0, CloseLastKeyAgain());
             Assert.False(CReg.UtilRegistry.GetValue(Key, "Number", ref number));
+            Assert.NotEqual(0, CloseLastKeyAgain());
             Assert.Equal("kept", port);
             Assert.Equal(7, number);
         }
