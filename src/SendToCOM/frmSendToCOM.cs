@@ -124,8 +124,8 @@ namespace SendToCOM
 				return;
 			}
 
-			DialogResult result3 = MessageBox.Show("COM Port Changed!\n\r Press 'YES' to take effect","Warning !",MessageBoxButtons.YesNo ,MessageBoxIcon.Asterisk,MessageBoxDefaultButton.Button1);
-			if(result3==DialogResult.Yes)
+			DialogResult result = MessageBox.Show("COM Port Changed!\n\r Press 'YES' to take effect","Warning !",MessageBoxButtons.YesNo ,MessageBoxIcon.Asterisk,MessageBoxDefaultButton.Button1);
+			if(result==DialogResult.Yes)
 			{
 				// Flush before rebooting so the new port survives the restart.
 				CReg.UtilRegistry.RegSave();
